@@ -151,8 +151,8 @@ namespace Sydalix.Util.TrakerLibrary.TLink
         /// </summary>
         public static TLinkMessage generateTLinkMessage(byte classId, byte msgId)
         {
-            String path = Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(typeof(TLinkMessage)).CodeBase);
-            XDocument doc = XDocument.Load(path + "\\TLink.xml");
+            String path = Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(typeof(TLinkMessage)).Location);
+            XDocument doc = XDocument.Load(Path.Combine(path, "TLink.xml"));
 
             IEnumerable<TLinkMessage> queryResult =
                 from msg in doc.Descendants("Message")
@@ -181,8 +181,8 @@ namespace Sydalix.Util.TrakerLibrary.TLink
         public static TLinkMessage parsePayload(byte[] buf, int msg_lenght)
         {
             TLinkMessage ret = new TLinkMessage(buf, msg_lenght);
-            String path = Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(typeof(TLinkMessage)).CodeBase);
-            XDocument doc = XDocument.Load(path + "\\TLink.xml");
+            String path = Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(typeof(TLinkMessage)).Location);
+            XDocument doc = XDocument.Load(Path.Combine(path, "TLink.xml"));
 
             var queryResult =
                 from msg in doc.Descendants("Message")
@@ -384,7 +384,7 @@ namespace Sydalix.Util.TrakerLibrary.TLink
                                                     // Strings get a terminating zero appended in the
                                                     // caller's array itself, so the caller sees the
                                                     // changed element afterwards.
-                                                    if (((string)objects[i]).Length >= 0 && !((string)objects[i]).EndsWith("\0")) objects[i] = ((string)objects[i]) + "\0"; 
+                                                    if (((string)objects[i]).Length >= 0 && !((string)objects[i]).EndsWith("\0", StringComparison.Ordinal)) objects[i] = ((string)objects[i]) + "\0"; 
                                                     // Length counts characters, which equals the ASCII
                                                     // byte count.
                                                     len += ((string)objects[i]).Length;
@@ -487,8 +487,8 @@ namespace Sydalix.Util.TrakerLibrary.TLink
         /// </summary>
         public static TLinkMessage generateTLinkMessage(String name, byte[] message)
         {
-            String path = Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(typeof(TLinkMessage)).CodeBase);
-            XDocument doc = XDocument.Load(path + "\\TLink.xml");
+            String path = Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(typeof(TLinkMessage)).Location);
+            XDocument doc = XDocument.Load(Path.Combine(path, "TLink.xml"));
 
             IEnumerable<TLinkMessage> queryResult =
                 from msg in doc.Descendants("Message")

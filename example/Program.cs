@@ -1,0 +1,42 @@
+// One short example per library: it does the host's part only (creates the class as a COM client
+// would, calls the job with the command-line arguments and prints the result).
+using System;
+using System.IO;
+using System.Linq;
+
+class Example
+{
+    static int Main(string[] args)
+    {
+        switch (args.Length > 0 ? args[0] : "")
+        {
+            case "ats":
+                {
+                    bool ok = new AtsWebService.AtsWebServiceClass().CallWebService(args[1], args[2]);
+                    Console.WriteLine(ok);
+                    Console.WriteLine(File.ReadAllText(args[2]));
+                    return 0;
+                }
+            case "xsd":
+                {
+                    var validator = new eXmlXsdLibrary.eXmlXsdLibraryClass();
+                    Console.WriteLine(validator.ValidateXmlXsd(args[1], args[2]));
+                    Console.WriteLine(validator.GetLastErrorMessage());
+                    return 0;
+                }
+            case "tlink":
+                {
+                    byte[] frame = Convert.FromHexString(args[1].Replace(" ", ""));
+                    var message = Sydalix.Util.TrakerLibrary.TLink.TLinkMessage.parsePayload(frame, frame.Length);
+                    Console.WriteLine("Name: " + message.Name);
+                    Console.WriteLine("Ack: " + message.Ack + ", NAck: " + message.NAck);
+                    object[] fields = message.getDataFromMessage();
+                    if (fields != null)
+                        Console.WriteLine("Fields: " + string.Join(", ", fields.Select(f => f.ToString())));
+                    return 0;
+                }
+        }
+        Console.WriteLine("usage: example ats URL FILE | xsd XMLFILE XSDFILE | tlink HEX");
+        return 1;
+    }
+}
