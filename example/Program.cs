@@ -35,8 +35,28 @@ class Example
                         Console.WriteLine("Fields: " + string.Join(", ", fields.Select(f => f.ToString())));
                     return 0;
                 }
+            case "traker":
+                {
+                    var traker = new Sydalix.Util.TrakerLibrary.BTLibrary.TrakerCOM(args[1], 115200);
+                    var done = new System.Threading.AutoResetEvent(false);
+                    traker.addOnBTCommandReceiveEvent(reply =>
+                    {
+                        Console.WriteLine(reply.btCommand + ": " + reply.commandStatus);
+                        if (reply.vesselStatus != null)
+                            Console.WriteLine("  lat " + reply.vesselStatus.latitude + " lon " + reply.vesselStatus.longitude + " time " + reply.vesselStatus.time + " power " + reply.vesselStatus.power);
+                        if (reply.trakerStatus != null)
+                            Console.WriteLine("  id " + reply.trakerStatus.trakerID + " firmware " + reply.trakerStatus.runningVersion.ToString("X8") + " memory " + reply.trakerStatus.totalMemory + " free " + reply.trakerStatus.freeOutbox);
+                        done.Set();
+                    });
+                    Console.WriteLine("getVesselStatus: " + traker.getVesselStatus() + " " + traker.getLastError());
+                    done.WaitOne(10000);
+                    Console.WriteLine("getTrakerStatus: " + traker.getTrakerStatus() + " " + traker.getLastError());
+                    done.WaitOne(10000);
+                    traker.close();
+                    return 0;
+                }
         }
-        Console.WriteLine("usage: example ats URL FILE | xsd XMLFILE XSDFILE | tlink HEX");
+        Console.WriteLine("usage: example ats URL FILE | xsd XMLFILE XSDFILE | tlink HEX | traker PORT");
         return 1;
     }
 }

@@ -140,5 +140,9 @@ public class TLinkTests
         Assert.Null(message.getDataFromMessage());
         Assert.Null(TLinkMessage.generateTLinkMessage("NO_SUCH_MESSAGE"));
         Assert.Null(TLinkMessage.generateTLinkMessage("CFG_GPRS_APN1", new byte[] { 0x41, 0x42 }).getDataFromMessage());
+
+        var signed = TLinkMessage.generateTLinkMessage("FES_STATUS_REPLY");
+        Assert.True(signed.setMessage(new object[] { (sbyte)-1, (byte)2, (byte)3, (byte)0 }));
+        Assert.Equal(new object[] { (sbyte)-1, (byte)2, (byte)3, (byte)0 }, signed.getDataFromMessage());
     }
 }

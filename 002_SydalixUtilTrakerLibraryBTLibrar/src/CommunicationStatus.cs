@@ -48,7 +48,7 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
             object[] arrayResponseMessage = tLinkResp.getDataFromMessage("S1,U1,U1,U1".Split(','));
             if (arrayResponseMessage != null)
             {
-	            sendStatus = (char)arrayResponseMessage[0];
+	            sendStatus = (byte)(sbyte)arrayResponseMessage[0];
             // 0xFF and 0 both report progress 0. Any other value passes through unchanged, and
             // BTFileTransfer treats exactly 100 as finished.
             if ((sendStatus != 0xFF) && (sendStatus != 0))

@@ -455,7 +455,7 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
                     // and then to the reassembly buffer.
                     if (data_msg_lenght == value + 6)/* two last bytes are a checksum */
                     {
-                        byte[] checksum = PayloadBuilder.GetChecksum(data, value + 4);
+                        byte[] checksum = PayloadBuilder.GetChecksum(data, value + 4, 0);
                         if (checksum[0] == data[data_msg_lenght - 2] && checksum[1] == data[data_msg_lenght - 1])
                         {
                             /* if message is correct remove key from map */
@@ -1330,14 +1330,12 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
                 lastError = "Subject is too long. Maximum length of string is 36 characters.";
                 return(false);
             }            
-            // The file is looked up as filePath + "\\" + fileName, so filePath must not end with a
-            // separator of its own.
-            if (!File.Exists(filePath + "\\" + fileName))
+            if (!File.Exists(Path.Combine(filePath, fileName)))
             {
                 lastError = "File doesn't exists.";
                 return (false);
             }
-            file = File.OpenRead(filePath + "\\" + fileName);
+            file = File.OpenRead(Path.Combine(filePath, fileName));
             TLinkMessage uploadMessage = TLinkMessage.generateTLinkMessage("FES_FILE", null);
             // The file length is sent as a ushort, so files over 65535 bytes have their declared
             // size truncated.
@@ -1378,7 +1376,7 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
 
             btCommand = BTCommand.Download;
             this.filePath = filePath;
-            file = File.Create(filePath + "\\" + fileName, (int)fileSize);
+            file = File.Create(Path.Combine(filePath, fileName), (int)fileSize);
             this.fileSize = fileSize;
             // The numeric key is reversed into wire order (most significant byte first) to match
             // the key in the FES_DATA packets checked by processDownload.

@@ -136,14 +136,13 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
         }
 
         /// <summary>
-        /// Set in seconds and stored as value × 1000, while get returns PortEngine's value as is.
-        /// Setting 5 reads back 5000. Negative values are ignored.
+        /// In seconds; PortEngine keeps it as value × 1000. Negative values are ignored.
         /// </summary>
         public int Timeout
         {
             get
             {
-                return portEngine.Timeout;
+                return portEngine.Timeout / 1000;
             }
             set
             {

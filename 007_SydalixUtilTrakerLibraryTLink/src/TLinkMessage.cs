@@ -407,7 +407,7 @@ namespace Sydalix.Util.TrakerLibrary.TLink
                 else
                     if (objects[i] is sbyte)
                     {
-                        message[len] = (byte)objects[i];
+                        message[len] = (byte)(sbyte)objects[i];
                         len++;
                     }
                     else
