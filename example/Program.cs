@@ -55,8 +55,30 @@ class Example
                     traker.close();
                     return 0;
                 }
+            case "gps":
+                {
+                    var gps = new ECATCHGPSModule.GPSModule();
+                    gps.startGPS(args[1], 4800, "None", 8, "One");
+                    string position = null;
+                    for (int i = 0; i < 50 && position == null; i++)
+                    {
+                        try { position = gps.getPosition(); }
+                        catch (Exception e) { if (i == 49) Console.WriteLine(e.Message); System.Threading.Thread.Sleep(200); }
+                    }
+                    if (position != null)
+                    {
+                        double latitude = double.Parse(position.Split('|')[0]);
+                        double longitude = double.Parse(position.Split('|')[1]);
+                        gps.setShapeFile(args[2]);
+                        Console.WriteLine("position: " + position);
+                        Console.WriteLine("ICES rectangle: " + gps.getCurrentICESArea(latitude, longitude));
+                        Console.WriteLine("ICES area: " + gps.getCurrentICESCode(latitude, longitude));
+                    }
+                    gps.stopGPS();
+                    return 0;
+                }
         }
-        Console.WriteLine("usage: example ats URL FILE | xsd XMLFILE XSDFILE | tlink HEX | traker PORT");
+        Console.WriteLine("usage: example ats URL FILE | xsd XMLFILE XSDFILE | tlink HEX | traker PORT | gps PORT SHAPEFILE");
         return 1;
     }
 }

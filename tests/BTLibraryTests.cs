@@ -9,30 +9,6 @@ using Sydalix.Util.TrakerLibrary.TLink;
 using Xunit;
 
 /// <summary>
-/// A stand-in tracker unit behind a pty made by socat; the test ends socat (and the unit) by its id.
-/// </summary>
-public sealed class UnitLine : IDisposable
-{
-    public readonly string Folder = Directory.CreateTempSubdirectory("traker").FullName;
-    public readonly string Port;
-    readonly Process socat;
-
-    public UnitLine(string arguments = "")
-    {
-        Port = Path.Combine(Folder, "traker0");
-        string unit = Path.Combine(AppContext.BaseDirectory, "TrakerUnit.dll");
-        socat = Process.Start("socat", "pty,raw,echo=0,link=" + Port + " \"EXEC:dotnet " + unit + " --lat 52.1 --lon 4.3 --serial 4242 " + arguments + "\"");
-        for (int i = 0; i < 100 && !File.Exists(Port); i++) Thread.Sleep(50);
-    }
-
-    public void Dispose()
-    {
-        socat.Kill(true);
-        socat.WaitForExit();
-    }
-}
-
-/// <summary>
 /// PortEngine keeps its connection type in a static field, so COM and CAN tests run one at a time.
 /// </summary>
 [Collection("tracker unit")]
@@ -41,7 +17,12 @@ public class BTLibraryTests
     readonly BlockingCollection<BTCommandArgs> commands = new BlockingCollection<BTCommandArgs>();
     readonly BlockingCollection<ResponseArgs> replies = new BlockingCollection<ResponseArgs>();
 
-    TrakerCOM Open(UnitLine line)
+    static Pty Unit(string arguments = "")
+    {
+        return Pty.Stub("TrakerUnit.dll --lat 52.1 --lon 4.3 --serial 4242 " + arguments);
+    }
+
+    TrakerCOM Open(Pty line)
     {
         var traker = new TrakerCOM(line.Port, 115200);
         Assert.True(traker.isOpen(), traker.getLastError());
@@ -78,7 +59,7 @@ public class BTLibraryTests
     [Fact]
     public void OpenCloseAndTimeout()
     {
-        using var line = new UnitLine();
+        using var line = Unit();
         var traker = Open(line);
         traker.Timeout = 5;
         Assert.Equal(5, traker.Timeout);
@@ -95,7 +76,7 @@ public class BTLibraryTests
     [Fact]
     public void TypedCfgMessageIsSetAndReadBack()
     {
-        using var line = new UnitLine();
+        using var line = Unit();
         var traker = Open(line);
 
         Assert.True(traker.send(new CFGSamplingPeriod { SamplingPeriod = 90 }.generatePayload()));
@@ -114,7 +95,7 @@ public class BTLibraryTests
     [Fact]
     public void UnansweredRequestTimesOut()
     {
-        using var line = new UnitLine();
+        using var line = Unit();
         var traker = Open(line);
         traker.Timeout = 1;
         Assert.True(traker.send(TLinkBuilder.HRDR()));
@@ -127,7 +108,7 @@ public class BTLibraryTests
     [Fact]
     public void UploadFindAllAndDownload()
     {
-        using var line = new UnitLine();
+        using var line = Unit();
         var traker = Open(line);
         byte[] content = Enumerable.Range(0, 1000).Select(i => (byte)(i * 7)).ToArray();
         File.WriteAllBytes(Path.Combine(line.Folder, "haul.xml"), content);
@@ -160,7 +141,7 @@ public class BTLibraryTests
     [Fact]
     public void FindOneFileOfTheInbox()
     {
-        using var line = new UnitLine("--inbox " + InboxWith("a.txt", "b.txt"));
+        using var line = Unit("--inbox " + InboxWith("a.txt", "b.txt"));
         var traker = Open(line);
 
         Assert.True(traker.findFile(1, DirectoryType.Inbox));
@@ -178,7 +159,7 @@ public class BTLibraryTests
     [Fact]
     public void DeleteAndClearMemory()
     {
-        using var line = new UnitLine("--inbox " + InboxWith("a.txt", "b.txt", "c.txt"));
+        using var line = Unit("--inbox " + InboxWith("a.txt", "b.txt", "c.txt"));
         var traker = Open(line);
         Assert.True(traker.findAllFiles(DirectoryType.Inbox));
         var inbox = Next(BTCommand.FindAll).listFindAll;
@@ -201,7 +182,7 @@ public class BTLibraryTests
     [Fact]
     public void SendFileAndCommunicationStatus()
     {
-        using var line = new UnitLine("--rate 100000");
+        using var line = Unit("--rate 100000");
         var traker = Open(line);
         File.WriteAllText(Path.Combine(line.Folder, "catch.xml"), "<catch />");
         Assert.True(traker.uploadFile("catch.xml", line.Folder, "station@sea", "logbook", 1));
@@ -230,7 +211,7 @@ public class BTLibraryTests
     [Fact]
     public void VesselStatus()
     {
-        using var line = new UnitLine("--power 1");
+        using var line = Unit("--power 1");
         var traker = Open(line);
         Assert.True(traker.getVesselStatus());
         VesselStatus status = Next(BTCommand.GetVesselStatus).vesselStatus;
@@ -244,7 +225,7 @@ public class BTLibraryTests
     [Fact]
     public void TrakerStatus()
     {
-        using var line = new UnitLine("--total 5000 --inbox " + InboxWith("a.txt"));
+        using var line = Unit("--total 5000 --inbox " + InboxWith("a.txt"));
         var traker = Open(line);
         Assert.True(traker.getTrakerStatus());
         TrakerStatus status = Next(BTCommand.GetTrakerStatus).trakerStatus;
@@ -258,7 +239,7 @@ public class BTLibraryTests
     [Fact]
     public void RebootNotice()
     {
-        using var line = new UnitLine();
+        using var line = Unit();
         var traker = Open(line);
         var reboot = new BlockingCollection<FrwVersion>();
         traker.addOnReceiveRebootReponse(reboot.Add);
@@ -273,7 +254,7 @@ public class BTLibraryTests
     [Fact]
     public void FileCommandErrors()
     {
-        using var line = new UnitLine("--total 100");
+        using var line = Unit("--total 100");
         var traker = Open(line);
         Assert.False(traker.uploadFile("missing.xml", line.Folder, "station@sea", "logbook", 1));
         Assert.Equal("File doesn't exists.", traker.getLastError());
@@ -296,7 +277,7 @@ public class BTLibraryTests
     [Fact]
     public void UploadAndSendFileEndToEnd()
     {
-        using var line = new UnitLine("--rate 100000");
+        using var line = Unit("--rate 100000");
         File.WriteAllText(Path.Combine(line.Folder, "trip.xml"), "<trip><haul>1</haul></trip>");
         var transfer = new BTFileTransfer(line.Port, 115200);
         transfer.UploadAndSendFile("trip.xml", line.Folder, "station@sea", "logbook", 1);
@@ -310,7 +291,7 @@ public class BTLibraryTests
     [Fact]
     public void CanBusPortsAndVesselStatus()
     {
-        using var line = new UnitLine();
+        using var line = Unit();
         Environment.SetEnvironmentVariable("PCANBASIC_51", line.Port);
         try
         {

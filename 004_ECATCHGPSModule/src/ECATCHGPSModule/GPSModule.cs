@@ -162,7 +162,7 @@ namespace ECATCHGPSModule
             if (lastGGA == null)
                 throw new Exception("No valid positions received. Please wait.");
 
-            if (lastGGA.Fix == GGA_Fix.Invalid)
+            if (lastGGA.Fix == GGA_Fix.None)
                 throw new Exception("The GPS does not have a fix.");
 
             // The result is "latitude|longitude", joined by a pipe for callers to split.

@@ -7,25 +7,23 @@ namespace DRATAZA {
         public WGS84Coordinate bottemRight;
 
         /// <summary>
-        /// The arguments are stored crosswise, with west and east as Latitude and north and south
-        /// as Longitude.
+        /// topLeft is the north-west corner and bottemRight the south-east one.
         /// </summary>
         public Area(string name, double north, double south, double east, double west) {
             Name = name;
             topLeft = new WGS84Coordinate();
             bottemRight = new WGS84Coordinate();
-            topLeft.Latitude = west;
-            topLeft.Longitude = north;
-            bottemRight.Latitude = east;
-            bottemRight.Longitude = south;
+            topLeft.Latitude = north;
+            topLeft.Longitude = west;
+            bottemRight.Latitude = south;
+            bottemRight.Longitude = east;
         }
 
         /// <summary>
-        /// All four bounds are inclusive; if a top-left value exceeds its bottom-right counterpart,
-        /// nothing matches.
+        /// All four bounds are inclusive: south &lt;= latitude &lt;= north and west &lt;= longitude &lt;= east.
         /// </summary>
         public bool Contains(WGS84Coordinate position) {
-            if (position.Latitude >= topLeft.Latitude && position.Latitude <= bottemRight.Latitude) {
+            if (position.Latitude >= bottemRight.Latitude && position.Latitude <= topLeft.Latitude) {
                 if (position.Longitude >= topLeft.Longitude && position.Longitude <= bottemRight.Longitude) {
                     return true;
                 }

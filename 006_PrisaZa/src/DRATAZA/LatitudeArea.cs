@@ -17,14 +17,13 @@ namespace DRATAZA
             // This cast throws if obj is not a LatitudeArea.
             LatitudeArea a = (LatitudeArea)obj;
 
-            // The result depends only on this area's own corners, never on the other area. An area
-            // whose top edge lies north of its bottom edge sorts first.
-            if (area.topLeft.Latitude > area.bottemRight.Latitude)
+            // The area whose top edge lies further north sorts first.
+            if (area.topLeft.Latitude > a.area.topLeft.Latitude)
             {
                 //that goes before us.
                 return -1;
             }
-            else if (area.topLeft.Latitude == area.bottemRight.Latitude)
+            else if (area.topLeft.Latitude == a.area.topLeft.Latitude)
             {
                 //the same
                 return 0;

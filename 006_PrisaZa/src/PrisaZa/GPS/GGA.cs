@@ -60,14 +60,14 @@ namespace PrisaZa.GPS
                 // it safely.
                 int millis = time.Length - (time.IndexOf(".")+1);
                 // Only a time longer than hhmmss is treated as having a fractional part. Those
-                // digits start at index 7 and are passed as milliseconds, so "123519.50" gives 50
+                // digits start at index 7 and are a fraction of a second, so "123519.50" gives 500
                 // ms.
                 if (time.Trim().Length > 7) {
                     _time = new TimeSpan(0, 
                         Int32.Parse(time.Substring(0,2)), 
                         Int32.Parse(time.Substring(2,2)), 
                         Int32.Parse(time.Substring(4,2)), 
-                        Int32.Parse(time.Substring(7, millis)));
+                        (int)(Int32.Parse(time.Substring(7, millis)) * 1000 / Math.Pow(10, millis)));
                 } else {
                     _time = new TimeSpan(0,
                         Int32.Parse(time.Substring(0, 2)),
