@@ -77,8 +77,29 @@ class Example
                     gps.stopGPS();
                     return 0;
                 }
+            case "mapi":
+                {
+                    var mapi = new MapiLibrary.MapiLibrary();
+                    switch (args[1])
+                    {
+                        case "send":
+                            if (args.Length > 5) Console.WriteLine("AddAttachment: " + mapi.AddAttachment(args[5]));
+                            Console.WriteLine("SendMail: " + mapi.SendMail(args[2], args[3], args[4]));
+                            break;
+                        case "receive":
+                            Console.WriteLine(mapi.RevieveFiles(args[2], args[3]));
+                            break;
+                        case "read":
+                            Console.WriteLine(mapi.NewMail() + " mail(s)");
+                            while (mapi.HasNextMail())
+                                Console.WriteLine("---\n" + mapi.NextMail());
+                            break;
+                    }
+                    return 0;
+                }
         }
         Console.WriteLine("usage: example ats URL FILE | xsd XMLFILE XSDFILE | tlink HEX | traker PORT | gps PORT SHAPEFILE");
+        Console.WriteLine("       example mapi send ADDRESSES SUBJECT BODY [FILE] | mapi receive FOLDER EXTENSION | mapi read");
         return 1;
     }
 }

@@ -122,11 +122,10 @@ namespace MapiLibrary
         public string RevieveFiles(string path, string extension)
         {
             var result = new List<string>();
-            // The index uses the untrimmed length, so trailing spaces on the path make it throw. A
-            // path that already ends in a backslash is left alone, so IsInsideFolder always sees a
-            // folder with a trailing separator.
-            if (!path.Trim()[path.Length - 1].Equals('\\'))
-                path += "\\";
+            // A path that already ends in a separator is left alone, so IsInsideFolder always sees
+            // a folder with a trailing separator.
+            if (!path.Trim()[path.Trim().Length - 1].Equals(Path.DirectorySeparatorChar))
+                path += Path.DirectorySeparatorChar;
 
             // An extension given as "pdf" becomes ".pdf" to match Path.GetExtension. An empty
             // string throws here.
@@ -154,6 +153,8 @@ namespace MapiLibrary
                         if (next && e.unread && e.atts != 0)
                         {
                             _mapiApi.Read(e.id, ref atts);
+                            var saved = new List<string>();
+                            bool allSaved = true;
 
                             foreach (var att in atts)
                             {
@@ -162,22 +163,22 @@ namespace MapiLibrary
                                     var filePath = path + att.name;
                                     try
                                     {
-                                        // The mail is deleted only after its attachment is saved,
-                                        // and short-circuiting stops at the first failure. A mail
-                                        // with several matching attachments is deleted after the
-                                        // first one is saved, and later saves then use an id that
-                                        // was deleted.
-                                        if (IsInsideFolder(path, filePath) && _mapiApi.SaveAttachm(e.id, att.name, filePath) && _mapiApi.Delete(e.id))
-                                        {
-                                            result.Add(filePath);
-                                        }
+                                        if (IsInsideFolder(path, filePath) && _mapiApi.SaveAttachm(e.id, att.name, filePath))
+                                            saved.Add(filePath);
+                                        else
+                                            allSaved = false;
                                     }
                                     catch (Exception)
                                     {
-
+                                        allSaved = false;
                                     }
                                 }
                             }
+
+                            // The mail is deleted once all its matching attachments are saved;
+                            // their paths count only when the delete succeeds.
+                            if (saved.Count > 0 && allSaved && _mapiApi.Delete(e.id))
+                                result.AddRange(saved);
                         }
                     } while (next);
                 }
@@ -204,7 +205,7 @@ namespace MapiLibrary
         /// <summary>
         /// Guards against attachment names that escape the target folder, for example "..\x.exe" or
         /// a rooted name. The length check rejects a path equal to the folder itself. Because
-        /// folder always ends in a backslash here, a sibling folder such as "C:\out2" cannot match
+        /// folder always ends in a separator here, a sibling folder such as "C:\out2" cannot match
         /// the root "C:\out\".
         /// </summary>
         private static bool IsInsideFolder(string folder, string filePath)
