@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Sydalix.Util.TrakerLibrary.BTLibrary;
 using Sydalix.Util.TrakerLibrary.TLink;
@@ -280,9 +281,16 @@ public class BTLibraryTests
         using var line = Unit("--rate 100000");
         File.WriteAllText(Path.Combine(line.Folder, "trip.xml"), "<trip><haul>1</haul></trip>");
         var transfer = new BTFileTransfer(line.Port, 115200);
+        // The transfer's own port is the only one on the line: watch what it is told.
+        var traker = (TrakerCOM)typeof(BTFileTransfer).GetField("traker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(transfer);
+        traker.addOnBTCommandReceiveEvent(commands.Add);
+
         transfer.UploadAndSendFile("trip.xml", line.Folder, "station@sea", "logbook", 1);
 
-        var traker = Open(line);
+        Assert.Equal(BTCommandStatus.Successful, Next(BTCommand.Upload).commandStatus);
+        Assert.Equal(BTCommandStatus.Ack, Next(BTCommand.SendFile).commandStatus);
+        Assert.Equal(100, Next(BTCommand.GetCommunicationStatus).communicationStatus.sendProgress);
+        Assert.Equal(BTCommandStatus.Ack, Next(BTCommand.Delete).commandStatus);
         Assert.True(traker.findAllFiles(DirectoryType.Outbox));
         Assert.Empty(Next(BTCommand.FindAll).listFindAll);
         traker.close();
