@@ -285,7 +285,8 @@ public class BTLibraryTests
         var traker = (TrakerCOM)typeof(BTFileTransfer).GetField("traker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(transfer);
         traker.addOnBTCommandReceiveEvent(commands.Add);
 
-        transfer.UploadAndSendFile("trip.xml", line.Folder, "station@sea", "logbook", 1);
+        // It waits a minute per step by design.
+        Assert.True(System.Threading.Tasks.Task.Run(() => transfer.UploadAndSendFile("trip.xml", line.Folder, "station@sea", "logbook", 1)).Wait(TimeSpan.FromMinutes(5)));
 
         Assert.Equal(BTCommandStatus.Successful, Next(BTCommand.Upload).commandStatus);
         Assert.Equal(BTCommandStatus.Ack, Next(BTCommand.SendFile).commandStatus);

@@ -1090,6 +1090,10 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
                         case ConnectionType.COM:
                             // Only the bytes already waiting are read, so one event may carry a
                             // partial message or several messages. workBuffer reassembles them.
+                            // An event whose bytes an earlier one already read finds none; a read
+                            // of zero bytes would wait for the next byte while holding the lock.
+                            if (port.BytesToRead == 0)
+                                return;
                             data_msg_lenght = port.Read(data, 0, port.BytesToRead);
                             break;
                         case ConnectionType.CAN:
