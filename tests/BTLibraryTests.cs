@@ -136,6 +136,8 @@ public class BTLibraryTests
         Assert.True(traker.downloadFile(12345, "none.xml", target, DirectoryType.Outbox, 10));
         Assert.Equal(BTCommandStatus.Error, Next(BTCommand.Download).commandStatus);
         Assert.Equal("File key is wrong.", traker.getLastError());
+        // The refusal ends the request: it is not sent again when its packet timeout (4 s) passes.
+        Assert.False(replies.TryTake(out _, 5000));
         traker.close();
     }
 

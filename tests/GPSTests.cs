@@ -44,8 +44,10 @@ public class GPSTests
         {
             var gps = new GPSModule();
             gps.startGPS(noFix.Port, 4800, "None", 8, "One");
-            Thread.Sleep(1500);
-            Assert.Equal("The GPS does not have a fix.", Assert.Throws<Exception>(() => gps.getPosition()).Message);
+            string message = "";
+            for (int i = 0; i < 50 && message != "The GPS does not have a fix."; i++, Thread.Sleep(200))
+                message = Assert.Throws<Exception>(() => gps.getPosition()).Message;
+            Assert.Equal("The GPS does not have a fix.", message);
             gps.stopGPS();
         }
         using (var silent = new Pty("sleep 60"))
@@ -67,9 +69,10 @@ public class GPSTests
         using var receiver = Pty.Stub("GpsReceiver.dll 54.25 2.5 2 11");
         var gps = new GPS();
         var changed = new BlockingCollection<GGA>();
-        int received = 0, closed = 0;
+        var received = new ManualResetEventSlim();
+        int closed = 0;
         gps.GGAChanged += (sender, e) => changed.Add(e.GGA);
-        gps.GGAMessageReceived += (sender, e) => Interlocked.Increment(ref received);
+        gps.GGAMessageReceived += (sender, e) => received.Set();
         gps.CommunicationChanged += (sender, e) => closed++;
         Assert.False(gps.IsFixed);
         gps.Open(receiver.Port, 4800, System.IO.Ports.Parity.None, 8, System.IO.Ports.StopBits.One);
@@ -80,7 +83,7 @@ public class GPSTests
         Assert.Equal(GGA_Fix.Differantial_SPSMode, gga.Fix);
         Assert.True(gps.IsFixed);
         Assert.Equal("11", gps.getNumberOfSatelites());
-        Assert.True(received > 0);
+        Assert.True(received.Wait(10000));
         gps.Close();
         gps.Close();
         Assert.Equal(1, closed);

@@ -468,12 +468,13 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
                 /* if it isnot regular massage, the next task is to check for ACK and NACK responses */
                 /* getting key - classID and MsgID gethered in one __uint16 */
                 key = BitConverter.ToUInt16(data, 4);
+                // An acknowledgement of 0x060A releases the request registered under 0x020A.
                 if (data[0] == 0x05 && 8 == data_msg_lenght &&
                     (map.ContainsKey(key) || (key == 0x060A && map.ContainsKey(0x020A))))/* searching classID and MsgID into map */
                 {
                     if (isACKorNACK(data, 0, data[4], data[5]))
                     {
-                        removeKey(key);
+                        removeKey(map.ContainsKey(key) ? key : (ushort)0x020A);
                         return (true);
                     }
                 }
@@ -538,7 +539,7 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
                         {
                             offset = i;
                             msg_lenght = 8;
-                            removeKey(key);
+                            removeKey(map.ContainsKey(key) ? key : (ushort)0x020A);
                             return (true);
                         }
                     }
@@ -1090,10 +1091,6 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
                         case ConnectionType.COM:
                             // Only the bytes already waiting are read, so one event may carry a
                             // partial message or several messages. workBuffer reassembles them.
-                            // An event whose bytes an earlier one already read finds none; a read
-                            // of zero bytes would wait for the next byte while holding the lock.
-                            if (port.BytesToRead == 0)
-                                return;
                             data_msg_lenght = port.Read(data, 0, port.BytesToRead);
                             break;
                         case ConnectionType.CAN:
