@@ -468,13 +468,12 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
                 /* if it isnot regular massage, the next task is to check for ACK and NACK responses */
                 /* getting key - classID and MsgID gethered in one __uint16 */
                 key = BitConverter.ToUInt16(data, 4);
-                // An acknowledgement of 0x060A releases the request registered under 0x020A.
                 if (data[0] == 0x05 && 8 == data_msg_lenght &&
                     (map.ContainsKey(key) || (key == 0x060A && map.ContainsKey(0x020A))))/* searching classID and MsgID into map */
                 {
                     if (isACKorNACK(data, 0, data[4], data[5]))
                     {
-                        removeKey(map.ContainsKey(key) ? key : (ushort)0x020A);
+                        removeKey(key);
                         return (true);
                     }
                 }
@@ -539,7 +538,7 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
                         {
                             offset = i;
                             msg_lenght = 8;
-                            removeKey(map.ContainsKey(key) ? key : (ushort)0x020A);
+                            removeKey(key);
                             return (true);
                         }
                     }
@@ -1167,7 +1166,7 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
                 ushort _key;
 
                 // Class 0x0A, message 0x06 is registered under 0x020A instead of its own key, and
-                // checkData/checkBuffer map its 0x060A acknowledgement back to that entry.
+                // removeKey maps its 0x060A acknowledgement back to that entry.
                 if (payload[0] == 0x0A && payload[1] == 0x06) //Req
                     _key = 0x020A;
                 else
@@ -1278,6 +1277,9 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
         /// </summary>
         void removeKey(ushort key)
         {
+            // An acknowledgement of 0x060A releases the request registered under 0x020A.
+            if (key == 0x060A)
+                key = 0x020A;
             if (map.ContainsKey(key))
             {
                 if (map[key].Count == 0)
