@@ -104,6 +104,16 @@ public class BTLibraryTests
         Assert.True(reply.Timeout);
         Assert.Equal("POLL_HISTORY", reply.Response.Name);
         traker.close();
+
+        // A reply whose checksum is wrong (4F98 is right) is no answer either.
+        string unit = Path.Combine(line.Folder, "corrupt.sh");
+        File.WriteAllText(unit, "head -c 6 >/dev/null\nprintf '\\001\\020\\000\\002\\000\\074\\117\\231'\nsleep 30\n");
+        using var corrupt = new Pty("sh " + unit);
+        traker = Open(corrupt);
+        traker.Timeout = 1;
+        Assert.True(traker.send(new CFGSamplingPeriod().generatePayloadWithoutMessage()));
+        Assert.True(NextReply().Timeout);
+        traker.close();
     }
 
     [Fact]
@@ -321,6 +331,12 @@ public class BTLibraryTests
             traker.close();
             traker.open(line.Port, 115200, 0, PortEngine.ConnectionType.COM);
             traker.close();
+
+            // A read error other than an empty queue, here from the closed channel, ends the read.
+            byte[] data = new byte[64];
+            int length = 0;
+            var read = System.Threading.Tasks.Task.Run(() => Assert.Throws<SystemException>(() => new CANport(adapters[0], 500, 0x18).Read(ref data, ref length)));
+            Assert.True(read.Wait(5000));
         }
         finally
         {

@@ -188,6 +188,8 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
             uint iBuffer;
             TPCANStatus stsResult;
             string[] adapters = new string[USB_CHANNELS.Length];
+            // Every available channel is listed from index 0 on; the remaining slots stay null.
+            int item = 0;
 
             try
             {
@@ -199,17 +201,11 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
                     if (USB_CHANNELS[i] > PCANBasic.PCAN_DNGBUS1)
                     {
 
-                        // item restarts at 0 and the loop stops at the first available channel.
-                        // The result therefore holds at most one name, at index 0, and the rest of
-                        // its 27 slots are null.
-                        int item = 0;
-
                         // Includes the channel only if is available to connect.
                         stsResult = PCANBasic.GetValue(USB_CHANNELS[i], TPCANParameter.PCAN_CHANNEL_CONDITION, out iBuffer, sizeof(UInt32));
                         if ((stsResult == TPCANStatus.PCAN_ERROR_OK) && ((iBuffer == PCANBasic.PCAN_CHANNEL_AVAILABLE) || (iBuffer == PCANBasic.PCAN_CHANNEL_OCCUPIED)))
                         {
                             adapters[item++] = FormatChannelName(USB_CHANNELS[i]);
-                            break;
                         }
                     }
                 }
@@ -255,8 +251,9 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
 
             CANMsg.LEN = Convert.ToByte(MAXpackageLength);
 
-            // Drains the receive queue, appending each frame at data_msg_lenght and advancing it.
-            // data must have room for every queued byte, or Array.Copy throws.
+            // Drains the receive queue, appending each frame at data_msg_lenght and advancing it,
+            // until the driver reports an empty queue or another error. data must have room for
+            // every queued byte, or Array.Copy throws.
             do
             {
                 CANMsg.DATA = new byte[CANMsg.LEN];
@@ -267,7 +264,7 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
                 Array.Copy(CANMsg.DATA, 0, data, data_msg_lenght, CANMsg.LEN);
                 data_msg_lenght = data_msg_lenght + CANMsg.LEN;
 
-            } while (!Convert.ToBoolean(stsResult & TPCANStatus.PCAN_ERROR_QRCVEMPTY));
+            } while (stsResult == TPCANStatus.PCAN_ERROR_OK);
 
             // An empty queue is the normal way out of the loop. Any other error status throws.
             if (stsResult != TPCANStatus.PCAN_ERROR_OK)

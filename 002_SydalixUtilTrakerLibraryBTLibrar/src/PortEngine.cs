@@ -511,17 +511,20 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
                     ushort value = BitConverter.ToUInt16(lenght_of_msg, 0);
 
                     // A message is taken as soon as enough bytes for the header-declared length
-                    // have arrived after offset i. Bytes before i are treated as noise and are
-                    // discarded by the caller.
+                    // have arrived after offset i and its checksum matches. Bytes before i are
+                    // treated as noise and are discarded by the caller.
                     if (buffer_msg_lenght >= value + 6 + i)/* two last bytes are a checksum */
                     {
                         byte[] checksum = PayloadBuilder.GetChecksum(buffer, value + 4, i);
-                        offset = i;
-                        msg_lenght = value + 6;
-                        // Only one timer is removed for each matched reply, so if the same request
-                        // was sent twice, the second reply still finds its own entry.
-                        removeKey(key);
-                        return (true);
+                        if (checksum[0] == buffer[i + value + 4] && checksum[1] == buffer[i + value + 5])
+                        {
+                            offset = i;
+                            msg_lenght = value + 6;
+                            // Only one timer is removed for each matched reply, so if the same request
+                            // was sent twice, the second reply still finds its own entry.
+                            removeKey(key);
+                            return (true);
+                        }
                     }
                 }
                 /* if it isnot regular massage, the next task is to check for ACK and NACK responses */
