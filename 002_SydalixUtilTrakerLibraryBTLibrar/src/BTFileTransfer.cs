@@ -12,11 +12,11 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
     {
         TrakerCOM traker;
         /// <summary>
-        /// These fields are static, so every instance shares them. status values are 0 uploading, 1
-        /// sending, 2 delete requested, 3 deleted and 10 failed.
+        /// Each instance keeps its own transfer. status values are 0 uploading, 1 sending, 2 delete
+        /// requested, 3 deleted and 10 failed.
         /// </summary>
-        static ulong key;
-        static int status = 0;
+        ulong key;
+        int status = 0;
 
         public BTFileTransfer(string portName, int baudRate, int id = -1, PortEngine.ConnectionType connType = PortEngine.ConnectionType.COM)
         {
@@ -26,7 +26,7 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
 
         public void UploadAndSendFile(string fileName, string filePath, string recipient, string subject, uint protocol)
         {
-            // Reset first, because the static fields keep the previous run's values.
+            // Reset first, because the fields keep the previous run's values.
             status = 0;
             key = 0;
 
