@@ -24,11 +24,11 @@ namespace AtsWebService
         //first Post to unit carrier station then handle response
         public bool CallWebService(string url, string filename)
         {
-            //Ignore Certification Error
+            //Accept only a server certificate without errors
             System.Net.ServicePointManager.ServerCertificateValidationCallback =
               delegate(Object c, X509Certificate d, X509Chain e,
               System.Net.Security.SslPolicyErrors f)
-              { return true; };
+              { return f == System.Net.Security.SslPolicyErrors.None; };
             System.Net.ServicePointManager.SecurityProtocol
                   = System.Net.SecurityProtocolType.Tls;
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
@@ -58,6 +58,7 @@ namespace AtsWebService
             catch (Exception)
             {
                 fs.Close();
+                return false;
             }
 
             bool result = false;
