@@ -31,7 +31,7 @@ namespace OSGeo.OGR
         }
     }
 
-    public class DataSource
+    public class DataSource : IDisposable
     {
         readonly Layer layer;
 
@@ -43,6 +43,11 @@ namespace OSGeo.OGR
         public Layer GetLayerByIndex(int index)
         {
             return index == 0 ? layer : null;
+        }
+
+        // Open has read the features already, so no file is held open.
+        public void Dispose()
+        {
         }
     }
 

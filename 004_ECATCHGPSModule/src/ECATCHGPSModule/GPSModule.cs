@@ -108,12 +108,13 @@ namespace ECATCHGPSModule
 
                 gps.Close();
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // The close failure is reported only when the port ended up closed; if it is still
-                // open, the exception is swallowed.
+                // When the port ended up closed the failure is reported as unknown; if it is still
+                // open, its own message is passed on.
                 if (!gps.IsOpen)
                     throw new Exception("Unknown error.");
+                throw new Exception(e.Message);
             }
         }
 
@@ -127,9 +128,9 @@ namespace ECATCHGPSModule
             try
             {
                 Ogr.RegisterAll();
-                // The shapefile is reopened on every call; an empty path set by default makes
-                // Ogr.Open fail until setShapeFile is called.
-                DataSource ds = Ogr.Open(shapefile, 0);
+                // The shapefile is reopened on every call and released when it returns; an empty
+                // path set by default makes Ogr.Open fail until setShapeFile is called.
+                using DataSource ds = Ogr.Open(shapefile, 0);
                 Layer layer = ds.GetLayerByIndex(0);
                 Geometry point = new Geometry(wkbGeometryType.wkbPoint);
                 // OGR points take X before Y, so longitude comes first.

@@ -182,16 +182,16 @@ namespace PrisaZa.GPS
                 // sentence split across reads is completed.
                 String data = _dataReceived + read;
                 try {
-                    // Raw input is written to the log only if the file already exists. A failure
-                    // here skips parsing for this read and loses the buffered remainder.
+                    //let the parser do his thang
+                    _dataReceived = _parser.Parse(data);
+                    // Raw input is written to the log only if the file already exists. The text
+                    // is parsed first, so a failure here loses nothing.
                     if (System.IO.File.Exists("c:\\gpslog.txt")) {
                         using (System.IO.StreamWriter sw = new System.IO.StreamWriter("c:\\gpslog.txt", true))
                         {
                             sw.Write(read);
                         }
                     }
-                    //let the parser do his thang
-                    _dataReceived = _parser.Parse(data);
 
 
                 } catch (Exception ex) {
@@ -206,8 +206,7 @@ namespace PrisaZa.GPS
                     }
                 }
 
-                // If the buffer changed, the parser consumed something. After an exception,
-                // _dataReceived keeps its old value, which also differs whenever new text arrived.
+                // If the buffer changed, the parser consumed something.
                 if (data != _dataReceived) {
                     //there was something to process, which has been processed now.
                     if (this.GGAMessageReceived != null) {
