@@ -12,7 +12,7 @@ namespace MapiLibrary
     public class MapiLibrary : IMapiLibrary
     {
         readonly MapiApi _mapiApi;
-        Stack<string> _emailList;
+        Stack<string> _emailList = new Stack<string>();
 
         public MapiLibrary()
         {
@@ -109,7 +109,7 @@ namespace MapiLibrary
 
         public string NextMail()
         {
-            // This throws if NewMail was never called or the stack is empty, so callers check
+            // This throws if the stack is empty, as it is before NewMail, so callers check
             // HasNextMail first.
             return _emailList.Pop();
         }
