@@ -16,7 +16,6 @@ namespace DRATAZA
 
         public string getArea(double latitude, double longitude)
         {
-            string area = "";
             StatVakkenDataSet dataSet = new StatVakkenDataSet();
             // OLE DB binds "?" markers by position, so the AddWithValue calls below must stay in
             // this order; their names are ignored.
@@ -36,8 +35,7 @@ namespace DRATAZA
                 tableAdapter.Adapter.SelectCommand = command;
                 tableAdapter.Adapter.Fill(dataSet);
                 // If no rectangle holds the point, this index throws and the exception propagates.
-                area = dataSet.VAKKEN[0].ICESNAME;
-                return area;
+                return dataSet.VAKKEN[0].ICESNAME;
             }
             catch (Exception ex)
             {

@@ -31,14 +31,14 @@ namespace PrisaZa.GPS
         /// returns a double representation of the conversion from
         /// the gpsout as a degree minute second output to a degree output
         /// </summary>
-        /// <param name="meters">the degree reprentation as degree,minute.second</param>
+        /// <param name="degreesMinutes">the degree reprentation as degree,minute.second</param>
         /// <returns>the degree representation in degree.minutedegree</returns>
-        private double  toDegree(double meters)
+        private double  toDegree(double degreesMinutes)
         {
             // Splits a ddmm.mmmm value into whole degrees and minutes: 5212.5 gives 52 degrees and
             // a remainder of 0.125.
-            double hoofd = Math.Floor(meters / 100);
-            double delta = (meters / 100) - hoofd;
+            double hoofd = Math.Floor(degreesMinutes / 100);
+            double delta = (degreesMinutes / 100) - hoofd;
             // Scales the remainder by 5/3 so it becomes a fraction of a degree, because 100/60 =
             // 5/3. For example, 0.125 * 5/3 + 52 = 52.2083.
             double kast = (delta * (5.0 / 3)) + hoofd;
@@ -58,7 +58,7 @@ namespace PrisaZa.GPS
                 // Counts the characters after the first '.' in the time. Without a dot, IndexOf
                 // returns -1 and the count is the whole length, so only the short branch can use
                 // it safely.
-                int millis = time.Length - (time.IndexOf(".")+1);
+                int fractionDigits = time.Length - (time.IndexOf(".")+1);
                 // Only a time longer than hhmmss is treated as having a fractional part. Those
                 // digits start at index 7 and are a fraction of a second, so "123519.50" gives 500
                 // ms.
@@ -67,7 +67,7 @@ namespace PrisaZa.GPS
                         Int32.Parse(time.Substring(0,2)), 
                         Int32.Parse(time.Substring(2,2)), 
                         Int32.Parse(time.Substring(4,2)), 
-                        (int)(Int32.Parse(time.Substring(7, millis)) * 1000 / Math.Pow(10, millis)));
+                        (int)(Int32.Parse(time.Substring(7, fractionDigits)) * 1000 / Math.Pow(10, fractionDigits)));
                 } else {
                     _time = new TimeSpan(0,
                         Int32.Parse(time.Substring(0, 2)),

@@ -50,8 +50,7 @@ namespace PrisaZa.GPS
                 if (ggaParts.Length > 6)
                 {
 
-                    string ggaFixType = ggaParts[6].ToString();
-                    _gga = new GGA(ggaParts[0], ggaParts[1], ggaParts[3], ggaParts[5], ggaFixType);
+                    _gga = new GGA(ggaParts[0], ggaParts[1], ggaParts[3], ggaParts[5], ggaParts[6]);
                     // Any hemisphere letter other than "E" or "e", including an empty field, makes
                     // the longitude negative.
                     if (!ggaParts[4].ToLower().Equals("e"))
