@@ -20,7 +20,7 @@ namespace Sydalix.Util.TrakerLibrary.TLink
         {
             // BitConverter produces bytes in host order, little-endian on usual hosts. Reversing
             // them gives the big-endian order used by every multi-byte field in these frames.
-            byte[] message = BitConverter.GetBytes((UInt16)intervaInSec);
+            byte[] message = BitConverter.GetBytes(intervaInSec);
             Array.Reverse(message);
             byte classID = 0x01;
             byte msgID = 0x10;
@@ -36,7 +36,7 @@ namespace Sydalix.Util.TrakerLibrary.TLink
 
         public static byte[] ReportingIntervalGSM(UInt16 intervaInSec)
         {
-            byte[] message = BitConverter.GetBytes((UInt16)intervaInSec);
+            byte[] message = BitConverter.GetBytes(intervaInSec);
             Array.Reverse(message);
             byte classID = 0x01;
             byte msgID = 0x0F;
@@ -51,7 +51,7 @@ namespace Sydalix.Util.TrakerLibrary.TLink
         }
         public static byte[] ReportingIntervalSAT(UInt16 intervaInSec)
         {
-            byte[] message = BitConverter.GetBytes((UInt16)intervaInSec);
+            byte[] message = BitConverter.GetBytes(intervaInSec);
             Array.Reverse(message);
             byte classID = 0x01;
             byte msgID = 0x27;

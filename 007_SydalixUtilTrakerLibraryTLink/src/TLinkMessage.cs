@@ -137,7 +137,7 @@ namespace Sydalix.Util.TrakerLibrary.TLink
                 Array.Reverse(buf, 2, 2);
                 // Copies no more than the buffer actually holds, so a truncated buffer yields a
                 // shorter payload instead of an exception.
-                int available = Math.Min((int)lenght, buf.Length - 4);
+                int available = Math.Min(lenght, buf.Length - 4);
                 Message = new byte[available];
                 Array.Copy(buf, 4, Message, 0, available);
                 if (msg_lenght >= 2 && msg_lenght <= buf.Length) Array.Copy(buf, msg_lenght - 2, chk, 0, 2);
@@ -157,7 +157,7 @@ namespace Sydalix.Util.TrakerLibrary.TLink
             IEnumerable<TLinkMessage> queryResult =
                 from msg in doc.Descendants("Message")
                 where (byte.Parse(msg.Attribute("classid").Value, NumberStyles.HexNumber) == classId && byte.Parse(msg.Attribute("messageid").Value, NumberStyles.HexNumber) == msgId)
-                select new TLinkMessage((byte[])null, 0) 
+                select new TLinkMessage(null, 0) 
                 { 
                     classId = byte.Parse(msg.Attribute("classid").Value, NumberStyles.HexNumber), 
                     msgId = byte.Parse(msg.Attribute("messageid").Value, NumberStyles.HexNumber), 
@@ -455,7 +455,6 @@ namespace Sydalix.Util.TrakerLibrary.TLink
                                             else
                                                 if (objects[i] is string)
                                                 {
-                                                    Encoding.ASCII.GetBytes((string)objects[i]);
                                                     Array.Copy(Encoding.ASCII.GetBytes((string)objects[i]), 0, message, len, ((string)objects[i]).Length);
                                                     len += ((string)objects[i]).Length;
                                                 }
