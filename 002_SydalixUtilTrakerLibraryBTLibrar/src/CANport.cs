@@ -155,7 +155,7 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
         public static string[] getCANadapters()
         {
             // Represents all PCAN-Basic handles to be checked
-            byte[] USB_CHANNELS = new byte[] { 
+            byte[] CHANNEL_HANDLES = new byte[] { 
             PCANBasic.PCAN_ISABUS1, 
             PCANBasic.PCAN_ISABUS2, 
             PCANBasic.PCAN_ISABUS3, 
@@ -187,25 +187,25 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
             // All channels will be checked
             uint iBuffer;
             TPCANStatus stsResult;
-            string[] adapters = new string[USB_CHANNELS.Length];
+            string[] adapters = new string[CHANNEL_HANDLES.Length];
             // Every available channel is listed from index 0 on; the remaining slots stay null.
             int item = 0;
 
             try
             {
 
-                for (int i = 0; i < USB_CHANNELS.Length; i++)
+                for (int i = 0; i < CHANNEL_HANDLES.Length; i++)
                 {
 
                     // Checks if it is a plug and play channel
-                    if (USB_CHANNELS[i] > PCANBasic.PCAN_DNGBUS1)
+                    if (CHANNEL_HANDLES[i] > PCANBasic.PCAN_DNGBUS1)
                     {
 
                         // Includes the channel only if is available to connect.
-                        stsResult = PCANBasic.GetValue(USB_CHANNELS[i], TPCANParameter.PCAN_CHANNEL_CONDITION, out iBuffer, sizeof(UInt32));
+                        stsResult = PCANBasic.GetValue(CHANNEL_HANDLES[i], TPCANParameter.PCAN_CHANNEL_CONDITION, out iBuffer, sizeof(UInt32));
                         if ((stsResult == TPCANStatus.PCAN_ERROR_OK) && ((iBuffer == PCANBasic.PCAN_CHANNEL_AVAILABLE) || (iBuffer == PCANBasic.PCAN_CHANNEL_OCCUPIED)))
                         {
-                            adapters[item++] = FormatChannelName(USB_CHANNELS[i]);
+                            adapters[item++] = FormatChannelName(CHANNEL_HANDLES[i]);
                         }
                     }
                 }
@@ -249,7 +249,7 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
             TPCANStatus stsResult;
             TPCANMsg CANMsg;
 
-            CANMsg.LEN = Convert.ToByte(MAXpackageLength);
+            CANMsg.LEN = MAXpackageLength;
 
             // Drains the receive queue, appending each frame at data_msg_lenght and advancing it,
             // until the driver reports an empty queue or another error. data must have room for
@@ -280,11 +280,11 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
         {
             // Sends a CAN message with standard ID, and 8 data bytes
             TPCANMsg CANMsg = new TPCANMsg();
-            CANMsg.DATA = new byte[8];
+            CANMsg.DATA = new byte[MAXpackageLength];
             // Every frame goes out with this standard ID, so all fragments of one payload share
             // it.
             CANMsg.ID = Convert.ToUInt32(id);
-            CANMsg.LEN = Convert.ToByte(MAXpackageLength);
+            CANMsg.LEN = MAXpackageLength;
             CANMsg.MSGTYPE = TPCANMessageType.PCAN_MESSAGE_STANDARD;
 
             TPCANStatus stsResult;

@@ -44,8 +44,7 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
 
 		public CommunicationStatus(TLinkMessage resp)
         {
-            TLinkMessage tLinkResp = resp;
-            object[] arrayResponseMessage = tLinkResp.getDataFromMessage("S1,U1,U1,U1".Split(','));
+            object[] arrayResponseMessage = resp.getDataFromMessage("S1,U1,U1,U1".Split(','));
             if (arrayResponseMessage != null)
             {
 	            sendStatus = (byte)(sbyte)arrayResponseMessage[0];

@@ -68,10 +68,9 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
         /// </summary>
 		public FindFileResponse(TLinkMessage resp)
         {
-            TLinkMessage tLinkResp = resp;
             // Element order is directory, a byte that is not read, index, key, size, association,
             // attributes, packed date, packed time and name.
-            object[] arrayResponseMessage = tLinkResp.getDataFromMessage("U1,U1,S2,U8,U2,U1,U1,U2,U2,STRING".Split(','));
+            object[] arrayResponseMessage = resp.getDataFromMessage("U1,U1,S2,U8,U2,U1,U1,U2,U2,STRING".Split(','));
             if (arrayResponseMessage != null)
             { 
 	            byte dirIndex = (byte)arrayResponseMessage[0];

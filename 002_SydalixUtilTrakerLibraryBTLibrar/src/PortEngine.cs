@@ -612,7 +612,7 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
                         {
                             file.Close();
                             btCommand = BTCommand.None;
-                            lastError = "Not enough memory space in BlueTraker."; ;
+                            lastError = "Not enough memory space in BlueTraker.";
                             fireOnFileCommandReceive(new BTCommandArgs(BTCommand.Upload, BTCommandStatus.Error,
                                                                        null, null, null));
                             return;
@@ -751,7 +751,7 @@ namespace Sydalix.Util.TrakerLibrary.BTLibrary
                         {
                             file.Close();
                             btCommand = BTCommand.None;
-                            lastError = "File key is wrong."; ;
+                            lastError = "File key is wrong.";
                             if (OnBTCommandReceive != null)
                             {
                                 BTCommandArgs temp = new BTCommandArgs(BTCommand.Download, BTCommandStatus.Error,
